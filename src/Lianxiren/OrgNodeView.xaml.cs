@@ -1,0 +1,58 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media.Animation;
+using MeldeVel.Lianxiren.ViewModel;
+using XiaoXin.Core.XMessage;
+using XiaoXin.Core;
+using MeldeVel.info;
+using XiaoXin.Core.SiYeCao;
+
+namespace MeldeVel.Lianxiren
+{
+    /// <summary>
+    /// Interaction logic for OrgNodeView.xaml
+    /// </summary>
+    public partial class OrgNodeView : UserControl
+    {
+        public OrgNodeView()
+        {
+            InitializeComponent();
+        }
+
+        private void txtChart_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            TextBlock tb = sender as TextBlock;
+            SiYeCaoOrgItemViewModel item = tb.DataContext as SiYeCaoOrgItemViewModel;
+            if (item != null)
+            {
+                XMessageManager.MessageMnger.SendMsg_OpenChartView(item);
+            }
+
+        }
+
+        private void txtGetInfo_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            TextBlock tb = sender as TextBlock;
+            SiYeCaoOrgItemViewModel item = tb.DataContext as SiYeCaoOrgItemViewModel;
+            if (item != null)
+            {
+                XMessageManager.MessageMnger.SendMsg_OpenInfoView(item);
+            }
+
+        }
+
+        private void Image_Loaded(object sender, RoutedEventArgs e)
+        {
+            Image img = sender as Image;
+            if (img != null)
+            {
+                SiYeCaoOrgItemViewModel item = img.DataContext as SiYeCaoOrgItemViewModel;
+                if (item != null)
+                {
+                    item.LoadHeader();
+                }
+            }
+        }
+    }
+}
