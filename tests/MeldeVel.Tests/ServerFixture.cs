@@ -1,0 +1,50 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using XiaoXin.Core.Config;
+using XiaoXin.Core.Data;
+using XiaoXin.Core.SiYeCao;
+
+namespace MeldeVel.Tests
+{
+    /// <summary>
+    /// Starts the school server's replacement on a free port of this machine and points the client
+    /// at it.
+    /// </summary>
+    public static class Server
+    {
+        public static HttpListener Listener;
+
+        public static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        public static void Start()
+        {
+            if (Listener == null)
+            {
+                int port = FreePort();
+                MainConstantConfig.IP = "127.0.0.1";
+                MainConstantConfig.Port = port.ToString();
+                Listener = SchoolServer.Program.Start("http://127.0.0.1:" + port + "/", System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"));
+            }
+        }
+
+        public static void SignIn(string account)
+        {
+            Start();
+            HttpResult result;
+            Assert(new SiYeCaoHttpProxy().Login(account, "123456", out result));
+        }
+
+        private static void Assert(bool ok)
+        {
+            if (!ok) throw new Exception("sign-in failed");
+        }
+    }
+}
