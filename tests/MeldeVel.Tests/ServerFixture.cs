@@ -14,6 +14,7 @@ namespace MeldeVel.Tests
     public static class Server
     {
         public static HttpListener Listener;
+        private static int port;
 
         public static int FreePort()
         {
@@ -28,11 +29,11 @@ namespace MeldeVel.Tests
         {
             if (Listener == null)
             {
-                int port = FreePort();
-                MainConstantConfig.IP = "127.0.0.1";
-                MainConstantConfig.Port = port.ToString();
+                port = FreePort();
                 Listener = SchoolServer.Program.Start("http://127.0.0.1:" + port + "/", System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"));
             }
+            MainConstantConfig.IP = "127.0.0.1";
+            MainConstantConfig.Port = port.ToString();
         }
 
         public static void SignIn(string account)

@@ -227,6 +227,11 @@ namespace XiaoXin.Core.SiYeCao
         public string Sender { get; set; }
         public string Text { get; set; }
         public DateTime Time { get; set; }
+
+        public override string ToString()
+        {
+            return Sender + "  " + Time.ToString("HH:mm:ss") + "\r\n" + Text;
+        }
     }
 
     /// <summary>
