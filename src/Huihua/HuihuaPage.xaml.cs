@@ -7,7 +7,6 @@ using System.Windows.Documents;
 using System.Windows.Media.Animation;
 using MeldeVel.Huihua;
 using XiaoXin.Core.XMessage;
-using AutoLoginDemo.Core;
 using System.Threading;
 using System.Windows.Threading;
 using Microsoft.Win32;
@@ -19,9 +18,6 @@ using XiaoXin.Core.Helpers;
 using System.Windows.Automation.Peers;
 using System.Drawing;
 using System.Windows.Automation.Provider;
-using XiaoXin.Core.Win32API;
-using XiaoXin.Core.WindowHelper;
-using XiaoXin.QuickLink.View;
 using GalaSoft.MvvmLight.Messaging;
 using XiaoXin.Core.SiYeCao;
 
@@ -65,6 +61,24 @@ namespace MeldeVel.Huihua
             syncTh = new Thread(new ThreadStart(SyncChartRecordMethod));
             syncTh.IsBackground = true;
             syncTh.Start();
+        }
+
+        /// <summary>
+        /// The contact lists changed: conversations whose contact is no longer known are closed.
+        /// </summary>
+        private void SyncChartRecordMethod()
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                foreach (UserControl uc in HuiHuaItems.OfType<UserControl>().ToList())
+                {
+                    SiYeCaoOrgItemViewModel item = uc.DataContext as SiYeCaoOrgItemViewModel;
+                    if (item != null && SiYeCaoUserManager.SiYeCaoMnger.GetUser(item.Jid) == null)
+                    {
+                        RemoveRecentlyContactMethid(item);
+                    }
+                }
+            }));
         }
 
         #region 解决删除最近联系人删除后无法发消息的bug

@@ -2,10 +2,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using MeldeVel.Lianxiren.ViewModel;
 using XiaoXin.Core.XMessage;
 using XiaoXin.Core;
-using MeldeVel.info;
 using XiaoXin.Core.SiYeCao;
 
 namespace MeldeVel.Lianxiren

@@ -1,4 +1,3 @@
-using MeldeVel.Model;
 using MeldeVel.View;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
@@ -24,7 +23,6 @@ using System.Windows.Controls;
 using XiaoXin.Contacts;
 using XiaoXin.Contacts.ConnectState;
 using XiaoXin.Contacts.ConnectState.ConnectStateViewModel;
-using XiaoXin.ResourceDictionary;
 using XiaoXin.Login.ViewModel;
 
 using XiaoXin.History.Message.View;
@@ -37,15 +35,8 @@ using XiaoXin.Core.SiYeCaoXMPPClient;
 using XiaoXin.Login.View;
 
 using XiaoXin.Core.Helpers;
-using XiaoXin.Core.Helper;
 
-using XiaoXin.Search.Message.ViewModel;
-using XiaoXin.Search.Message.View;
 
-using XiaoXin.CustomizationReourses;
-using XiaoXin.Core.Msg_Util_AgsMsg;
-using BaseStudentItem = MeldeVel.Contacts.SearchFriendAndGroup.Model.BaseStudentItem;
-using MeldeVel.SearchFriendAndGroup.Model;
 using XiaoXin.Core.UIHelper;
 using UpdateService;
 
@@ -54,15 +45,11 @@ using Telerik.Windows.Controls;
 using XiaoXin.Common;
 using XiaoXin.Common.Helper;
 
-using MeldeVel.UI.Left;
-using MeldeVel.UI.Token;
 using System.Windows.Media.Effects;
 
 using XiaoXin.Core.Config;
 using XiaoXin.ChartFriends.ViewModel;
-using XiaoXin.Core.SiYeCao.RecentLeaveWord;
 
-using XiaoXin.Search;
 using XiaoXin.Core.Search;
 
 namespace MeldeVel.ViewModel

@@ -5,8 +5,6 @@ using System.Windows;
 using MeldeVel.Work.DragView;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using XiaoXin.GlobalResource.Common;
-using MeldeVel.window;
 
 
 namespace MeldeVel.Work
@@ -575,6 +573,16 @@ namespace MeldeVel.Work
             AppType = appitem.AppType;
             AppId = appitem.AppId;
             AppVer = appitem.AppVer;
+            AppUrl = appitem.AppUrl;
+        }
+
+        /// <summary>
+        /// The values of AppType that are installed from a download.
+        /// </summary>
+        public enum appType
+        {
+            STANDALONE = 2,
+            PACKAGE = 3
         }
     }
 }

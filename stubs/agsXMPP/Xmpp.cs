@@ -125,20 +125,20 @@ namespace agsXMPP
                 Restart();
                 string auth = Convert.ToBase64String(Encoding.UTF8.GetBytes("\0" + Username + "\0" + Password));
                 Write("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='PLAIN'>" + auth + "</auth>");
-                XElement answer = reader.Next();
-                if (answer == null || answer.Name.LocalName != "success")
+                XElement answer = Expect();
+                if (answer.Name.LocalName != "success")
                 {
-                    if (OnAuthError != null) OnAuthError(this, answer == null ? null : new Element(answer));
+                    if (OnAuthError != null) OnAuthError(this, new Element(answer));
                     Close();
                 }
                 else
                 {
                     Restart();
                     Write("<iq type='set' id='bind'><bind xmlns='urn:ietf:params:xml:ns:xmpp-bind'><resource>" + Resource + "</resource></bind></iq>");
-                    XElement bound = reader.Next();
+                    XElement bound = Expect();
                     MyJID = new Jid(bound.Descendants().First(x => x.Name.LocalName == "jid").Value);
                     Write("<iq type='set' id='sess'><session xmlns='urn:ietf:params:xml:ns:xmpp-session'/></iq>");
-                    reader.Next();
+                    Expect();
                     Write("<presence/>");
                     XmppConnectionState = XmppConnectionState.SessionStarted;
                     if (OnLogin != null) OnLogin(this);
@@ -180,7 +180,20 @@ namespace agsXMPP
         {
             reader = new StanzaReader(stream);
             Write("<?xml version='1.0'?><stream:stream to='" + Server + "' xmlns='jabber:client' xmlns:stream='http://etherx.jabber.org/streams' version='1.0'>");
-            reader.Next();
+            Expect();
+        }
+
+        /// <summary>
+        /// The next stanza of a step of the login; the stream ending there is a socket failure.
+        /// </summary>
+        private XElement Expect()
+        {
+            XElement x = reader.Next();
+            if (x == null)
+            {
+                throw new IOException("连接已关闭");
+            }
+            return x;
         }
     }
 

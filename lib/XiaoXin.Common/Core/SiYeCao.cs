@@ -30,9 +30,9 @@ namespace XiaoXin.Core.Data
     /// </summary>
     public class AuthorDataItem
     {
-        public long userId;
-        public string name;
-        public string remark;
+        public long userId { get; set; }
+        public string name { get; set; }
+        public string remark { get; set; }
     }
 }
 
@@ -241,6 +241,7 @@ namespace XiaoXin.Core.SiYeCao
     public class SiYeCaoChartViewModel : ViewModelBase
     {
         public readonly SiYeCaoOrgItemViewModel Owner;
+        public bool IsActive;
         private string inputText;
 
         public SiYeCaoChartViewModel(SiYeCaoOrgItemViewModel owner)
@@ -288,7 +289,10 @@ namespace XiaoXin.Core.SiYeCao
         public void Receive(string sender, string text)
         {
             Messages.Add(new SiYeCaoChartMessage { Sender = sender, Text = text, Time = DateTime.Now });
-            Owner.UnReadCount++;
+            if (!IsActive)
+            {
+                Owner.UnReadCount++;
+            }
         }
     }
 

@@ -1,0 +1,10 @@
+namespace XiaoXin.Contacts
+{
+    public partial class SiYeCaoGroupHuihuaView : HuihuaViewBase
+    {
+        public SiYeCaoGroupHuihuaView()
+        {
+            InitializeComponent();
+        }
+    }
+}

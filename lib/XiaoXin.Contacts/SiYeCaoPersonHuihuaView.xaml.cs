@@ -1,0 +1,10 @@
+namespace XiaoXin.Contacts
+{
+    public partial class SiYeCaoPersonHuihuaView : HuihuaViewBase
+    {
+        public SiYeCaoPersonHuihuaView()
+        {
+            InitializeComponent();
+        }
+    }
+}

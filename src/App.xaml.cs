@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace MeldeVel
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace MeldeVel
+{
+    public class GroupModel
+    {
+        public enum enmGroupType
+        {
+            SYSTEM_GROUP,
+            USER_CREATE_GROUP
+        }
+    }
+}

@@ -1,0 +1,92 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using XiaoXin.ChartFriends.ViewModel;
+using XiaoXin.Contacts.ConnectState.ConnectStateViewModel;
+using XiaoXin.Contacts.ViewModel;
+using XiaoXin.Core.Config;
+using XiaoXin.Core.SiYeCao;
+using XiaoXin.Core.SiYeCaoXMPPClient;
+using XiaoXin.SiYeCao;
+using Xunit;
+
+namespace MeldeVel.Tests
+{
+    [Collection("client")]
+    public class ContactsTests
+    {
+        [Fact]
+        public void TheTimerLogsInAgainOnlyWhileTheLinkIsDown()
+        {
+            Server.SignIn("zhanglaoshi");
+            SiYeCaoUserManager.SiYeCaoMnger.LoginInfo.fleafXmppServer = "127.0.0.1";
+            TcpListener xmppServer = new TcpListener(IPAddress.Loopback, 0);
+            xmppServer.Start();
+            SiYeCaoXMPPClient.Client.AgsXmpp.Port = ((IPEndPoint)xmppServer.LocalEndpoint).Port;
+            try
+            {
+                Task<TcpClient> accepted = xmppServer.AcceptTcpClientAsync();
+                ConnectStateTimerModel.timer.LoginOk = true;
+                ConnectStateTimerModel.timer.CheckConnect();
+                Assert.False(accepted.Wait(1000));
+
+                ConnectStateTimerModel.timer.LoginOk = false;
+                ConnectStateTimerModel.timer.CheckConnect();
+                Assert.True(accepted.Wait(5000));
+                accepted.Result.Close();
+            }
+            finally
+            {
+                xmppServer.Stop();
+            }
+        }
+
+        [Fact]
+        public void FriendsAndGroupsAreFetchedAndKeptForTheirMessages()
+        {
+            Server.SignIn("zhanglaoshi");
+            Assert.True(SiYeFriendViewModel.FriendsViewModel.InitData());
+            Assert.Equal("李老师", SiYeFriendViewModel.FriendsViewModel.Friends.Single().Name);
+            Assert.Equal("user", SiYeCaoUserManager.SiYeCaoMnger.GetUser("1002@localhost").Type);
+
+            Assert.True(GroupListViewModel.GroupList.InitData());
+            SiYeCaoOrgItemViewModel group = GroupListViewModel.GroupList.Groups.Single();
+            Assert.Equal("forum", group.Type);
+            Assert.Same(group, SiYeCaoUserManager.SiYeCaoMnger.GetUser("9001@localhost"));
+        }
+
+        [Fact]
+        public void FriendsAndGroupsReportAFailedFetch()
+        {
+            Server.SignIn("zhanglaoshi");
+            Assert.True(SiYeFriendViewModel.FriendsViewModel.InitData());
+            MainConstantConfig.Port = Server.FreePort().ToString();
+            Assert.False(SiYeFriendViewModel.FriendsViewModel.InitData());
+            Assert.Single(SiYeFriendViewModel.FriendsViewModel.Friends);
+            Assert.False(GroupListViewModel.GroupList.InitData());
+            Assert.Empty(GroupListViewModel.GroupList.Groups);
+            Server.Start();
+        }
+
+        [Fact]
+        public void TheOrgChartIsBuiltFromWhatTheUserManagerHolds()
+        {
+            Server.SignIn("zhanglaoshi");
+            SiYeCaoUserManager.SiYeCaoMnger.ClearDataWhenChangeUser();
+            Assert.False(SiyecaoOrgChartViewModel.OrgChart.InitData());
+
+            SiYeCaoHttpProxy proxy = new SiYeCaoHttpProxy();
+            XiaoXin.Core.Data.HttpResult result;
+            SiYeCaoOrgChartJsonTop root;
+            SiYeCaoOrgChartList list;
+            proxy.GetSiYeCaoOrgChart(out result, out root);
+            proxy.GetSiYeCaoOrgChartNew(out result, out list);
+            Assert.True(SiyecaoOrgChartViewModel.OrgChart.InitData());
+            Assert.Equal(new[] { "张老师", "李老师", "王小明", "王爸爸" }, SiYeCaoUserManager.SiYeCaoMnger.Users.Select(u => u.Name));
+            Assert.Equal(4, SiYeCaoUserManager.SiYeCaoMnger.Users1.Count);
+            Assert.Equal("student", SiYeCaoUserManager.SiYeCaoMnger.GetUser("2001@localhost").TreeItem.type);
+        }
+    }
+}
