@@ -26,7 +26,6 @@ using XiaoXin.Contacts.ConnectState.ConnectStateViewModel;
 using XiaoXin.Login.ViewModel;
 
 using XiaoXin.History.Message.View;
-using XiaoXin.Login;
 using XiaoXin.Core.Data;
 using XiaoXin.Core;
 using XiaoXin.Core.XMessage;

@@ -12,7 +12,7 @@ using XiaoXin.Core.XMessage;
 namespace XiaoXin.SysMenu.ViewModel
 {
     /// <summary>
-    /// The tray icon: Visible shows or hides it, ChangeNotifyIcon sets its picture, and MsgItems
+    /// The tray icon, made on the UI thread: Visible shows or hides it, ChangeNotifyIcon sets its picture, and MsgItems
     /// holds the conversations with unread messages. A double click brings the main window up.
     /// </summary>
     public class NotifyIconViewModel : ViewModelBase
@@ -43,19 +43,26 @@ namespace XiaoXin.SysMenu.ViewModel
             set
             {
                 visible = value;
-                notifyIcon.Visible = value == Visibility.Visible;
+                Application.Current.Dispatcher.BeginInvoke(new Action(() => notifyIcon.Visible = value == Visibility.Visible));
                 RaisePropertyChanged("Visible");
             }
         }
 
+        /// <summary>
+        /// The icon is changed on the UI thread, as the XMPP handlers that ask for it run on the
+        /// connection's thread.
+        /// </summary>
         private void SetIcon(string uri)
         {
             if (uri != null)
             {
-                using (Stream s = Application.GetResourceStream(new Uri(uri)).Stream)
+                Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    notifyIcon.Icon = new Icon(s);
-                }
+                    using (Stream s = Application.GetResourceStream(new Uri(uri)).Stream)
+                    {
+                        notifyIcon.Icon = new Icon(s);
+                    }
+                }));
             }
         }
 
