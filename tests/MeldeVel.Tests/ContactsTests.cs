@@ -9,6 +9,7 @@ using XiaoXin.Contacts.ViewModel;
 using XiaoXin.Core.Config;
 using XiaoXin.Core.SiYeCao;
 using XiaoXin.Core.SiYeCaoXMPPClient;
+using XiaoXin.Core.XMessage;
 using XiaoXin.SiYeCao;
 using Xunit;
 
@@ -68,6 +69,35 @@ namespace MeldeVel.Tests
             Assert.False(GroupListViewModel.GroupList.InitData());
             Assert.Empty(GroupListViewModel.GroupList.Groups);
             Server.Start();
+        }
+
+        [Fact]
+        public void OpenChartViewAddsOrSelectsTheContactsEntryAndRemovingItIsAnnounced()
+        {
+            Server.SignIn("zhanglaoshi");
+            SiYeFriendViewModel.FriendsViewModel.InitData();
+            SiYeCaoOrgItemViewModel friend = SiYeFriendViewModel.FriendsViewModel.Friends.Single();
+            CurrentContactViewModel recent = CurrentContactViewModel.CurrentContactVM;
+            recent.InitData();
+            Assert.Equal(new[] { ContactType.Web, ContactType.CheckMsg }, recent.Items.Select(m => m.MsgType).ToArray());
+
+            XMessageManager.MessageMnger.SendMsg_OpenChartView(friend);
+            XMessageManager.MessageMnger.SendMsg_OpenChartView(friend);
+            CheckeMsgModel entry = recent.Items.Single(m => m.Item == friend);
+            Assert.Same(entry, recent.SelectedItem);
+            MeldeVel.Huihua.HuihuaViewModel page = new MeldeVel.Huihua.HuihuaViewModel();
+            page.InitData(entry);
+            Assert.Same(friend, page.CurrentModel);
+            page.InitData(recent.Items[0]);
+            Assert.IsType<MeldeVel.Huihua.MsgCenterViewModel>(page.CurrentModel);
+
+            object removed = null;
+            object receiver = new object();
+            XMessageManager.MessageMnger.XRegister<object>(receiver, XMessageType.RefreshName_Image_SiYeCao, o => removed = o);
+            recent.Remove(entry);
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister(receiver);
+            Assert.Same(friend, removed);
+            Assert.Equal(2, recent.Items.Count);
         }
 
         [Fact]
