@@ -2,7 +2,9 @@ using System;
 using System.Windows;
 using MeldeVel.ViewModel;
 using MeldeVel.Work;
+using XiaoXin.Core;
 using XiaoXin.Core.XMessage;
+using XiaoXin.QuickLink.ViewModel;
 
 namespace MeldeVel.View
 {
@@ -48,6 +50,12 @@ namespace MeldeVel.View
             {
                 MoreAppViewModel.MoreApp.SaveMyAppList();
             }
+        }
+
+        private void QuickLink_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            QuickLinkItem link = (QuickLinkItem)((FrameworkElement)sender).DataContext;
+            System.Diagnostics.Process.Start(ServiceUtils.getAuthenticationSecurity(new[] { link.name, link.url }));
         }
 
         private void SwitchUser_Click(object sender, RoutedEventArgs e)

@@ -15,7 +15,6 @@ namespace XiaoXin.History.Message.View
             Title = item.Name + " 的消息记录";
             Width = 420;
             Height = 480;
-            DataContext = item;
             Content = new ListBox { ItemsSource = item.ChartVM.Messages };
         }
     }
