@@ -50,6 +50,15 @@ namespace MeldeVel.Work
             }
         }
 
+        /// <summary>
+        /// The folder that an app's version is downloaded and unpacked to, as AppDownLoadStoreViewModel
+        /// names it.
+        /// </summary>
+        public static string VersionDir(AppItemModel app)
+        {
+            return ApplicationDataCacheDir.AppStoreInstallDir + "\\" + app.AppId + "\\" + app.AppVer.ToLower().Replace("v", "");
+        }
+
         public void SaveMyAppList()
         {
             LocalAppManager.Mnger.Save(AppTypes.ToList());
@@ -70,7 +79,7 @@ namespace MeldeVel.Work
             string exe = app.AppPath;
             if (app.AppType == (int)AppItemModel.appType.PACKAGE)
             {
-                exe = ApplicationDataCacheDir.AppStoreInstallDir + "\\" + app.AppId + "\\" + app.AppVer.ToLower().Replace("v", "") + "\\" + app.AppExeName;
+                exe = VersionDir(app) + "\\" + app.AppExeName;
             }
             if (!string.IsNullOrWhiteSpace(exe) && File.Exists(exe))
             {
@@ -112,7 +121,7 @@ namespace MeldeVel.Work
             AppItem.IsInstalling = true;
             try
             {
-                Process.Start(ApplicationDataCacheDir.AppStoreInstallDir + "\\" + AppItem.AppId + "\\" + AppItem.AppVer.ToLower().Replace("v", "") + "\\" + AppItem.AppName + ".exe").WaitForExit();
+                Process.Start(MoreAppViewModel.VersionDir(AppItem) + "\\" + AppItem.AppName + ".exe").WaitForExit();
             }
             catch (System.Exception ex)
             {

@@ -113,9 +113,17 @@ namespace XiaoXin.Core.SiYeCao
         public SiYeCaoOrgChartList OrgChartList;
         public AuthorDataItem[] ApplyFriends;
 
+        /// <summary>
+        /// Everyone and every group known, from all the lists.
+        /// </summary>
+        public IEnumerable<SiYeCaoOrgItemViewModel> AllUsers
+        {
+            get { return Users.Concat(Users1).Concat(Friends).Concat(Groups); }
+        }
+
         public SiYeCaoOrgItemViewModel GetUser(string bareJid)
         {
-            return Users.Concat(Users1).Concat(Friends).Concat(Groups).FirstOrDefault(u => u.Jid == bareJid);
+            return AllUsers.FirstOrDefault(u => u.Jid == bareJid);
         }
 
         /// <summary>

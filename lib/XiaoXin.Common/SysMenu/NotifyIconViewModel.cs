@@ -68,9 +68,8 @@ namespace XiaoXin.SysMenu.ViewModel
 
         public void GetUnReadMessage()
         {
-            SiYeCaoUserManager m = SiYeCaoUserManager.SiYeCaoMnger;
             MsgItems.Clear();
-            foreach (SiYeCaoOrgItemViewModel item in m.Users.Concat(m.Users1).Concat(m.Friends).Concat(m.Groups).Where(u => u.UnReadCount > 0).Distinct())
+            foreach (SiYeCaoOrgItemViewModel item in SiYeCaoUserManager.SiYeCaoMnger.AllUsers.Where(u => u.UnReadCount > 0).Distinct())
             {
                 MsgItems.Add(item);
             }
