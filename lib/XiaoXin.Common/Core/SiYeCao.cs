@@ -272,9 +272,12 @@ namespace XiaoXin.Core.SiYeCao
             }
         }
 
+        /// <summary>
+        /// Nothing is sent while the XMPP session is down; the text stays in the box.
+        /// </summary>
         public void Send()
         {
-            if (string.IsNullOrWhiteSpace(InputText))
+            if (string.IsNullOrWhiteSpace(InputText) || XiaoXin.Core.SiYeCaoXMPPClient.SiYeCaoXMPPClient.Client.AgsXmpp.XmppConnectionState != XmppConnectionState.SessionStarted)
             {
                 return;
             }
