@@ -268,10 +268,12 @@ namespace MeldeVel.ViewModel
 
         /// <summary>
         /// A rejected XMPP password sends the user back to sign-in with an error text and hides the
-        /// tray icon. The socket is left as it is.
+        /// tray icon. The timer is stopped, so the refused password is not tried again; the socket
+        /// is left as it is.
         /// </summary>
         private void AgsXmpp_OnAuthError(object sender, Element target)
         {
+            ConnectStateTimerModel.timer.StopTimer();
             XMessageManager.MessageMnger.SendMsg_GetOrgChartFailed("XMPP密码错误，请联系管理员!");
             XiaoXin.SysMenu.ViewModel.NotifyIconViewModel.NotifyVM.Visible = Visibility.Collapsed;
             MainViewType = MainViewType.LoginView;

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using GalaSoft.MvvmLight.Messaging;
 using XiaoXin.Core.Config;
@@ -36,18 +37,37 @@ namespace MeldeVel.Tests
             Assert.Null(vm.ErrorText);
         }
 
+        /// <summary>
+        /// The start is a new application domain, where the shared SchoolVM is built anew.
+        /// </summary>
         [Fact]
         public void TheSavedSchoolIsReadBackAtStart()
         {
-            new SchoolListViewModel().SaveCurSchool(new SchoolModel { SchoolName = "第二小学", SchoolId = "2", IP = "127.0.0.2", Port = "8081" });
-            SchoolListViewModel again = new SchoolListViewModel();
-            Assert.Equal("第二小学", again.CusSchool.SchoolName);
-            Assert.Equal("127.0.0.2", MainConstantConfig.IP);
-            Assert.Equal("8081", MainConstantConfig.Port);
-            again.SaveCurSchool(new SchoolModel { SchoolName = "第三小学", SchoolId = "3", IP = "127.0.0.3", Port = "8082" });
-            again.SaveCurSchool(new SchoolModel { SchoolName = "第二小学", SchoolId = "2", IP = "127.0.0.2", Port = "8081" });
-            Assert.Equal(new[] { "第二小学", "第三小学" }, new[] { new SchoolListViewModel().Schools[0].SchoolName, again.Schools[1].SchoolName });
-            Assert.Equal(1, new SchoolListViewModel().Schools.Count(s => s.SchoolId == "2"));
+            SchoolListViewModel saved = new SchoolListViewModel();
+            saved.SaveCurSchool(new SchoolModel { SchoolName = "第二小学", SchoolId = "2", IP = "127.0.0.2", Port = "8081" });
+            saved.SaveCurSchool(new SchoolModel { SchoolName = "第三小学", SchoolId = "3", IP = "127.0.0.3", Port = "8082" });
+            saved.SaveCurSchool(new SchoolModel { SchoolName = "第二小学", SchoolId = "2", IP = "127.0.0.2", Port = "8081" });
+            AppDomain start = AppDomain.CreateDomain("start", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                start.DoCallBack(ReadSchoolAtStart);
+                Assert.Equal(new[] { "第二小学", "第三小学" }, ((string[])start.GetData("schools")).Take(2));
+                Assert.Equal(1, ((string[])start.GetData("schools")).Count(s => s == "第二小学"));
+                Assert.Equal("第二小学", start.GetData("current"));
+                Assert.Equal("127.0.0.2:8081", start.GetData("server"));
+            }
+            finally
+            {
+                AppDomain.Unload(start);
+            }
+        }
+
+        private static void ReadSchoolAtStart()
+        {
+            SchoolListViewModel vm = SchoolListViewModel.SchoolVM;
+            AppDomain.CurrentDomain.SetData("schools", vm.Schools.Select(s => s.SchoolName).ToArray());
+            AppDomain.CurrentDomain.SetData("current", vm.CusSchool.SchoolName);
+            AppDomain.CurrentDomain.SetData("server", MainConstantConfig.IP + ":" + MainConstantConfig.Port);
         }
 
         [Fact]

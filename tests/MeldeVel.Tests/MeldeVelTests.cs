@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using MeldeVel.ViewModel;
 using MeldeVel.Work;
@@ -87,8 +88,9 @@ namespace MeldeVel.Tests
             string text = "测试日志 " + Guid.NewGuid();
             MeldeVel_log.WriteLog(text);
             string file = ApplicationDataCacheDir.AppDataCacheDir + "\\Log\\MeldeVel_log_" + DateTime.Now.ToString("yyyyMMdd") + ".log";
-            Assert.Contains(DateTime.Now.ToString("yyyy-MM-dd") + " ", File.ReadAllText(file).Split('\n')[0]);
-            Assert.Contains(text + "\r\n", File.ReadAllText(file));
+            string line = File.ReadAllText(file).Split('\n').Single(l => l.Contains(text));
+            Assert.StartsWith(DateTime.Now.ToString("yyyy-MM-dd") + " ", line);
+            Assert.EndsWith(text + "\r", line);
         }
     }
 }

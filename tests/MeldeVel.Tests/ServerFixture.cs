@@ -8,6 +8,31 @@ using XiaoXin.Core.SiYeCao;
 namespace MeldeVel.Tests
 {
     /// <summary>
+    /// The tests' own data folder, so that the user's is left as it was: Mono takes the
+    /// application data folder from XDG_CONFIG_HOME. It is set before any test runs and deleted
+    /// after the last.
+    /// </summary>
+    public class DataFolder : IDisposable
+    {
+        private readonly string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "MeldeVel.Tests." + Guid.NewGuid().ToString("N"));
+
+        public DataFolder()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder + "/");
+        }
+
+        public void Dispose()
+        {
+            System.IO.Directory.Delete(folder, true);
+        }
+    }
+
+    [Xunit.CollectionDefinition("client")]
+    public class ClientCollection : Xunit.ICollectionFixture<DataFolder>
+    {
+    }
+
+    /// <summary>
     /// Starts the school server's replacement on a free port of this machine and points the client
     /// at it.
     /// </summary>

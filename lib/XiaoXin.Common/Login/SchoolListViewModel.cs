@@ -39,8 +39,8 @@ namespace XiaoXin.Login.ViewModel
     /// </summary>
     public class SchoolListViewModel : ViewModelBase
     {
-        public static readonly SchoolListViewModel SchoolVM = new SchoolListViewModel();
         public static readonly string SchoolListPath = ApplicationDataCacheDir.AppDataCacheDir + "\\SchoolList.xml";
+        public static readonly SchoolListViewModel SchoolVM = new SchoolListViewModel();
         private SchoolModel cusSchool;
 
         public SchoolListViewModel()
