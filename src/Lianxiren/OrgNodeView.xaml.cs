@@ -40,6 +40,15 @@ namespace MeldeVel.Lianxiren
 
         }
 
+        /// <summary>
+        /// WPF keeps the template when another contact is shown, so the picture is loaded each
+        /// time the image's contact changes, not only when it is first loaded.
+        /// </summary>
+        private void Image_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            Image_Loaded(sender, null);
+        }
+
         private void Image_Loaded(object sender, RoutedEventArgs e)
         {
             Image img = sender as Image;

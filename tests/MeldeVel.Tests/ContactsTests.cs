@@ -44,13 +44,33 @@ namespace MeldeVel.Tests
             }
         }
 
+        /// <summary>
+        /// Signs in and builds the org chart as the sign-in does.
+        /// </summary>
+        private static bool LoadOrgChart()
+        {
+            Server.SignIn("zhanglaoshi");
+            SiYeCaoHttpProxy proxy = new SiYeCaoHttpProxy();
+            XiaoXin.Core.Data.HttpResult result;
+            SiYeCaoOrgChartJsonTop root;
+            SiYeCaoOrgChartList list;
+            proxy.GetSiYeCaoOrgChart(out result, out root);
+            proxy.GetSiYeCaoOrgChartNew(out result, out list);
+            return SiyecaoOrgChartViewModel.OrgChart.InitData();
+        }
+
         [Fact]
         public void FriendsAndGroupsAreFetchedAndKeptForTheirMessages()
         {
-            Server.SignIn("zhanglaoshi");
+            LoadOrgChart();
             Assert.True(SiYeFriendViewModel.FriendsViewModel.InitData());
-            Assert.Equal("李老师", SiYeFriendViewModel.FriendsViewModel.Friends.Single().Name);
-            Assert.Equal("user", SiYeCaoUserManager.SiYeCaoMnger.GetUser("1002@localhost").Type);
+            SiYeCaoOrgItemViewModel friend = SiYeFriendViewModel.FriendsViewModel.Friends.Single();
+            Assert.Equal("李老师", friend.Name);
+            XMessageManager.MessageMnger.SendMsg_OpenChartView(friend);
+            // The XMPP handler gives a message to the item that the user manager holds for its sender.
+            SiYeCaoUserManager.SiYeCaoMnger.GetUser("1002@localhost").ChartVM.Receive("李老师", "你好");
+            SiYeCaoOrgItemViewModel opened = (SiYeCaoOrgItemViewModel)CurrentContactViewModel.CurrentContactVM.SelectedItem.Item;
+            Assert.Equal("你好", Assert.Single(opened.ChartVM.Messages).Text);
 
             Assert.True(GroupListViewModel.GroupList.InitData());
             SiYeCaoOrgItemViewModel group = GroupListViewModel.GroupList.Groups.Single();
@@ -72,6 +92,22 @@ namespace MeldeVel.Tests
         }
 
         [Fact]
+        public void AMessageAddsItsConversationToTheRecentListUnselectedWithItsUnreadCount()
+        {
+            LoadOrgChart();
+            SiYeCaoOrgItemViewModel sender = SiYeCaoUserManager.SiYeCaoMnger.GetUser("1002@localhost");
+            CurrentContactViewModel recent = CurrentContactViewModel.CurrentContactVM;
+            recent.InitData();
+            recent.SelectedItem = recent.Items[0];
+
+            sender.ChartVM.Receive("李老师", "在吗");
+            sender.ChartVM.Receive("李老师", "在吗");
+            Assert.Single(recent.Items, m => m.Item == sender && m.MsgType == ContactType.Person);
+            Assert.Same(recent.Items[0], recent.SelectedItem);
+            Assert.Equal(2, sender.UnReadCount);
+        }
+
+        [Fact]
         public void OpenChartViewAddsOrSelectsTheContactsEntryAndRemovingItIsAnnounced()
         {
             Server.SignIn("zhanglaoshi");
@@ -84,6 +120,9 @@ namespace MeldeVel.Tests
             XMessageManager.MessageMnger.SendMsg_OpenChartView(friend);
             XMessageManager.MessageMnger.SendMsg_OpenChartView(friend);
             CheckeMsgModel entry = recent.Items.Single(m => m.Item == friend);
+            Assert.Same(entry, recent.SelectedItem);
+            XMessageManager.MessageMnger.SendMsg_OpenChartView(new SiYeCaoOrgItemViewModel(new SiYeCaoTreeItem { id = "c1", name = "一年级一班", type = "class" }));
+            Assert.Equal(3, recent.Items.Count);
             Assert.Same(entry, recent.SelectedItem);
             MeldeVel.Huihua.HuihuaViewModel page = new MeldeVel.Huihua.HuihuaViewModel();
             page.InitData(entry);
@@ -103,17 +142,9 @@ namespace MeldeVel.Tests
         [Fact]
         public void TheOrgChartIsBuiltFromWhatTheUserManagerHolds()
         {
-            Server.SignIn("zhanglaoshi");
             SiYeCaoUserManager.SiYeCaoMnger.ClearDataWhenChangeUser();
             Assert.False(SiyecaoOrgChartViewModel.OrgChart.InitData());
-
-            SiYeCaoHttpProxy proxy = new SiYeCaoHttpProxy();
-            XiaoXin.Core.Data.HttpResult result;
-            SiYeCaoOrgChartJsonTop root;
-            SiYeCaoOrgChartList list;
-            proxy.GetSiYeCaoOrgChart(out result, out root);
-            proxy.GetSiYeCaoOrgChartNew(out result, out list);
-            Assert.True(SiyecaoOrgChartViewModel.OrgChart.InitData());
+            Assert.True(LoadOrgChart());
             Assert.Equal(new[] { "张老师", "李老师", "王小明", "王爸爸" }, SiYeCaoUserManager.SiYeCaoMnger.Users.Select(u => u.Name));
             Assert.Equal(4, SiYeCaoUserManager.SiYeCaoMnger.Users1.Count);
             Assert.Equal("student", SiYeCaoUserManager.SiYeCaoMnger.GetUser("2001@localhost").TreeItem.type);

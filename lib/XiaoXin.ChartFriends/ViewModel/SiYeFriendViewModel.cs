@@ -6,7 +6,8 @@ using XiaoXin.Core.XMessage;
 namespace XiaoXin.ChartFriends.ViewModel
 {
     /// <summary>
-    /// The user's friends, also kept in the user manager so that their messages find them.
+    /// The user's friends, also kept in the user manager so that their messages find them. A friend
+    /// already known (from the org chart) keeps its item, so that it has one conversation.
     /// </summary>
     public class SiYeFriendViewModel : ViewModelBase
     {
@@ -34,7 +35,7 @@ namespace XiaoXin.ChartFriends.ViewModel
             SiYeCaoUserManager.SiYeCaoMnger.Friends.Clear();
             foreach (SiYeCaoUser f in friends)
             {
-                SiYeCaoOrgItemViewModel item = new SiYeCaoOrgItemViewModel(f);
+                SiYeCaoOrgItemViewModel item = SiYeCaoUserManager.SiYeCaoMnger.GetUser(SiYeCaoURLConfig.GetJid(f.userId.ToString()).Bare) ?? new SiYeCaoOrgItemViewModel(f);
                 Friends.Add(item);
                 SiYeCaoUserManager.SiYeCaoMnger.Friends.Add(item);
             }

@@ -244,7 +244,8 @@ namespace XiaoXin.Core.SiYeCao
 
     /// <summary>
     /// A conversation: its messages, the text being written, and sending over XMPP. A group's
-    /// message goes to each member, with the group's id as subject.
+    /// message goes to each member, with the group's id as subject. A message received is
+    /// announced with ReceiveChartMsg, so that the recent list shows the conversation.
     /// </summary>
     public class SiYeCaoChartViewModel : ViewModelBase
     {
@@ -304,6 +305,7 @@ namespace XiaoXin.Core.SiYeCao
             {
                 Owner.UnReadCount++;
             }
+            XiaoXin.Core.XMessage.XMessageManager.MessageMnger.XSend<SiYeCaoOrgItemViewModel>(Owner, XiaoXin.Core.XMessage.XMessageType.ReceiveChartMsg);
         }
     }
 

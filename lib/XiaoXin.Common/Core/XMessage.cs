@@ -18,7 +18,8 @@ namespace XiaoXin.Core.XMessage
         GetOrgChartFailed,
         ChangeNotifyIcon,
         GetNewCheckMsg,
-        OpenChartView
+        OpenChartView,
+        ReceiveChartMsg
     }
 
     /// <summary>

@@ -29,11 +29,13 @@ namespace XiaoXin.Contacts.ViewModel
     }
 
     /// <summary>
-    /// The recent list. OpenChartView adds the contact's entry when it is missing and selects it.
+    /// The recent list. OpenChartView adds the contact's entry when it is missing and selects it;
+    /// a message received adds its conversation's entry without selecting it.
     /// </summary>
     public class CurrentContactViewModel : ViewModelBase
     {
         public static readonly CurrentContactViewModel CurrentContactVM = new CurrentContactViewModel();
+        private static readonly string[] chartTypes = { "teacher", "parent", "student", "user", "forum" };
         public readonly CheckMsgWindowViewModel CheckMsgVM = new CheckMsgWindowViewModel();
         private CheckeMsgModel selectedItem;
 
@@ -41,6 +43,7 @@ namespace XiaoXin.Contacts.ViewModel
         {
             Items = new ObservableCollection<CheckeMsgModel>();
             XMessageManager.MessageMnger.XRegister<object>(this, XMessageType.OpenChartView, OpenChart);
+            XMessageManager.MessageMnger.XRegister<SiYeCaoOrgItemViewModel>(this, XMessageType.ReceiveChartMsg, item => GetEntry(item));
         }
 
         public ObservableCollection<CheckeMsgModel> Items { get; private set; }
@@ -77,16 +80,28 @@ namespace XiaoXin.Contacts.ViewModel
             XMessageManager.MessageMnger.XSend<object>(entry.Item, XMessageType.RefreshName_Image_SiYeCao);
         }
 
+        /// <summary>
+        /// Only the kinds that have a conversation (people and groups) get an entry; a school,
+        /// department or class node gets none.
+        /// </summary>
         private void OpenChart(object obj)
         {
             SiYeCaoOrgItemViewModel item = obj as SiYeCaoOrgItemViewModel;
+            if (chartTypes.Contains(item.Type))
+            {
+                SelectedItem = GetEntry(item);
+            }
+        }
+
+        private CheckeMsgModel GetEntry(SiYeCaoOrgItemViewModel item)
+        {
             CheckeMsgModel entry = Items.FirstOrDefault(m => m.Item == item);
             if (entry == null)
             {
                 entry = new CheckeMsgModel { MsgType = item.Type == "forum" ? ContactType.Group : ContactType.Person, Name = item.Name, Item = item };
                 Items.Add(entry);
             }
-            SelectedItem = entry;
+            return entry;
         }
     }
 
@@ -115,7 +130,7 @@ namespace XiaoXin.Contacts.ViewModel
 
     /// <summary>
     /// The user's groups, each a SiYeCaoOrgItemViewModel of type "forum", also kept in the user
-    /// manager so that their messages find them.
+    /// manager so that their messages find them. A group already known keeps its item.
     /// </summary>
     public class GroupListViewModel : ViewModelBase
     {
@@ -136,7 +151,7 @@ namespace XiaoXin.Contacts.ViewModel
             SiYeCaoUserManager.SiYeCaoMnger.Groups.Clear();
             foreach (SiYeCaoUser g in groups ?? new SiYeCaoUser[0])
             {
-                SiYeCaoOrgItemViewModel item = new SiYeCaoOrgItemViewModel(g);
+                SiYeCaoOrgItemViewModel item = SiYeCaoUserManager.SiYeCaoMnger.GetUser(SiYeCaoURLConfig.GetJid(g.userId.ToString()).Bare) ?? new SiYeCaoOrgItemViewModel(g);
                 Groups.Add(item);
                 SiYeCaoUserManager.SiYeCaoMnger.Groups.Add(item);
             }
