@@ -360,11 +360,10 @@ namespace MeldeVel.ViewModel
                                             #region 在这里停止所有小应用的下载
                                             if (MeldeVel.Work.MoreAppViewModel.MoreApp.DownLoadAppList != null && MeldeVel.Work.MoreAppViewModel.MoreApp.DownLoadAppList.Count != 0)
                                             {
-                                                // Stopped downloads are gathered first and removed
-                                                // after the loop, because removing items inside the
-                                                // foreach would break the enumeration.
+                                                // The loop runs over a copy, because StopDownLoad
+                                                // removes its item from DownLoadAppList.
                                                 List<MeldeVel.Work.AppDownLoadStoreViewModel> removeList = new List<MeldeVel.Work.AppDownLoadStoreViewModel>();
-                                                foreach (var item in MeldeVel.Work.MoreAppViewModel.MoreApp.DownLoadAppList)
+                                                foreach (var item in new List<MeldeVel.Work.AppDownLoadStoreViewModel>(MeldeVel.Work.MoreAppViewModel.MoreApp.DownLoadAppList))
                                                 {
                                                     if (item.AppItem != null && item.AppItem.IsDownLoading)
                                                     {

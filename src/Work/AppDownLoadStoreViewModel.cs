@@ -74,13 +74,13 @@ namespace MeldeVel.Work
                                 Monitor.Enter(Parent.InstallLocker);
                                 if (Parent.InstallAppList.Count == 0)
                                 {
-                                    AppInsrallStoreViewModel apvm = new AppInsrallStoreViewModel(AppItem, Parent);
+                                    AppInsrallStoreViewModel apvm = new AppInsrallStoreViewModel(AppItem, Parent) { Download = this };
                                     Thread installThread = new Thread(new ThreadStart(apvm.InstallApp));
                                     installThread.Start();
                                 }
                                 else
                                 {
-                                    AppInsrallStoreViewModel apvm = new AppInsrallStoreViewModel(AppItem, Parent);
+                                    AppInsrallStoreViewModel apvm = new AppInsrallStoreViewModel(AppItem, Parent) { Download = this };
                                     Parent.InstallAppList.Add(apvm);
                                 }
                             }
@@ -228,7 +228,7 @@ namespace MeldeVel.Work
             }
         }
 
-        private void UnzipApp()
+        public void UnzipApp()
         {
             AppItem.IsUnZip = true;
             try

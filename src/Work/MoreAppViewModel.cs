@@ -95,13 +95,15 @@ namespace MeldeVel.Work
     }
 
     /// <summary>
-    /// Installs one downloaded app. The running install stays first in InstallAppList, so that
-    /// others queue behind it; each one starts the next when it ends.
+    /// Installs one downloaded app: runs its installer, or unpacks its package's zip as the
+    /// download does. The running install stays first in InstallAppList, so that others queue
+    /// behind it; each one starts the next when it ends.
     /// </summary>
     public class AppInsrallStoreViewModel : ViewModelBase
     {
         public AppItemModel AppItem;
         public MoreAppViewModel Parent;
+        public AppDownLoadStoreViewModel Download;
 
         public AppInsrallStoreViewModel(AppItemModel appItem, MoreAppViewModel parent)
         {
@@ -121,7 +123,14 @@ namespace MeldeVel.Work
             AppItem.IsInstalling = true;
             try
             {
-                Process.Start(MoreAppViewModel.VersionDir(AppItem) + "\\" + AppItem.AppName + ".exe").WaitForExit();
+                if (AppItem.AppType == (int)AppItemModel.appType.PACKAGE)
+                {
+                    Download.UnzipApp();
+                }
+                else
+                {
+                    Process.Start(MoreAppViewModel.VersionDir(AppItem) + "\\" + AppItem.AppName + ".exe").WaitForExit();
+                }
             }
             catch (System.Exception ex)
             {

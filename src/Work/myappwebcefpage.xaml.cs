@@ -331,9 +331,9 @@ namespace MeldeVel.Work
         void browser_LoadStart(object sender, LoadStartEventArgs e)
         {
             string cssStrLoad = loadCssStrStart + cssStr + loadCssStrEnd;
-            // A double-quoted JavaScript string cannot contain raw line breaks, so "\r\n" pairs
-            // are removed before the script runs.
-            cssStrLoad = cssStrLoad.Replace("\r\n", "");
+            // A double-quoted JavaScript string cannot contain raw line breaks, so they are removed
+            // before the script runs, "\r\n" and "\n" alike (the source may have either).
+            cssStrLoad = cssStrLoad.Replace("\r\n", "").Replace("\n", "");
             browser.ExecuteJavaScript(cssStrLoad, null, 0);//改变滚动条样式
         }
 
