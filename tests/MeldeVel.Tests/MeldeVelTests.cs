@@ -80,6 +80,17 @@ namespace MeldeVel.Tests
             Assert.Equal("D:\\Apps", LocalAppManager.Mnger.LocalAppExePath);
             XMLAppItem app = Assert.Single(Assert.Single(LocalAppManager.Mnger.AppConfig.AppTypeItems).AppItems);
             Assert.Equal("http://127.0.0.1/kb", app.AppUrl);
+
+            // The README's entry of each kind, as a user writes it.
+            string readme = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "README.md"));
+            int start = readme.IndexOf("<?xml");
+            File.WriteAllText(LocalAppManager.Mnger.LocalAppConfigPath, readme.Substring(start, readme.IndexOf("```", start) - start));
+            LocalAppManager.Mnger.InitData();
+            Assert.Equal(ApplicationDataCacheDir.AppDataCacheDir + "\\AppDownload", LocalAppManager.Mnger.LocalAppExePath);
+            List<XMLAppItem> apps = Assert.Single(LocalAppManager.Mnger.AppConfig.AppTypeItems).AppItems;
+            Assert.Equal(new[] { 1, 2, 3 }, apps.Select(a => a.AppType));
+            Assert.All(apps, a => Assert.StartsWith("http://127.0.0.1:8080/", a.AppUrl));
+            Assert.Equal(new[] { null, "1048576", "524288" }, apps.Select(a => a.AppSize));
         }
 
         [Fact]
