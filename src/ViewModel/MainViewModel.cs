@@ -604,10 +604,12 @@ namespace MeldeVel.ViewModel
             // A null message goes to the same channel that reports failures, carrying no error
             // text.
             XMessageManager.MessageMnger.SendMsg_GetOrgChartFailed(null);
+            //定时器 
+            ConnectStateTimerModel.timer.Init();
+            ConnectStateTimerModel.timer.StartTimer();
             SiYeCaoXMPPClient.Client.Login(SiYeCaoURLConfig.SiYeCao_UserId, SiYeCaoURLConfig.SiYeCao_Password);
             ConnectState.State = "正在连接通信服务...";
             ConnectState.IsConnected = false;
-            ConnectStateTimerModel.timer.Init();
             XiaoXin.SysMenu.ViewModel.NotifyIconViewModel.NotifyVM.GetUnReadMessage();
             XiaoXin.QuickLink.ViewModel.QuickLinkViewModel.QuickLink.UpdateUnSysReadMsg();
             XiaoXin.Core.XiaoXin_Core_Log.WriteLog("正在登录XMPP服务器\r\n");
@@ -621,9 +623,6 @@ namespace MeldeVel.ViewModel
             }
 
             UpdateAndSend.TewUpdateStart(); //升级工具更新
-
-            //定时器 
-            ConnectStateTimerModel.timer.StartTimer();
 
             ServerTimer.Timer.StartTime();
             return true;
