@@ -46,7 +46,7 @@ namespace MeldeVel.Huihua
         {
             if (syncTh != null)
             {
-                if (syncTh.ThreadState == System.Threading.ThreadState.Running)
+                if (syncTh.IsAlive)
                 {
                     try
                     {

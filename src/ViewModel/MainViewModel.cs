@@ -197,9 +197,12 @@ namespace MeldeVel.ViewModel
                 if (e.FirstChild.TagName == "conflict")
                 {
                     // The timer is stopped and OnClose detached before the view changes, so the
-                    // coming disconnect neither reconnects nor rewrites the connection state.
+                    // coming disconnect neither reconnects nor rewrites the connection state. This
+                    // handler is detached too, as OnClose would have done, so the next login
+                    // attaches it only once.
                     ConnectStateTimerModel.timer.StopTimer();
                     SiYeCaoXMPPClient.Client.AgsXmpp.OnClose -= AgsXmpp_OnClose;
+                    SiYeCaoXMPPClient.Client.AgsXmpp.OnStreamError -= AgsXmpp_OnStreamError;
                     this.MainViewType = MainViewType.LoginView;
                     XMessageManager.MessageMnger.SendMsg_GetOrgChartFailed("账号在其它地方登录, 本地连接断开!");
                     XiaoXin.SysMenu.ViewModel.NotifyIconViewModel.NotifyVM.Visible = Visibility.Collapsed;
@@ -297,12 +300,14 @@ namespace MeldeVel.ViewModel
 
         /// <summary>
         /// On a user switch the timer stops and OnClose is detached first, so closing the
-        /// connection below is not reported as a lost link.
+        /// connection below is not reported as a lost link. OnStreamError is detached with it, so
+        /// the next login attaches it only once.
         /// </summary>
         private void On_ChangedUser(object notifymsg)
         {
             ConnectStateTimerModel.timer.StopTimer();
             SiYeCaoXMPPClient.Client.AgsXmpp.OnClose -= AgsXmpp_OnClose;
+            SiYeCaoXMPPClient.Client.AgsXmpp.OnStreamError -= AgsXmpp_OnStreamError;
             this.MainViewType = MainViewType.LoginView;            
             if (SearchItems!=null)
             {

@@ -36,6 +36,7 @@ namespace MeldeVel.Work
         {
             AppItem.AppCurrentSize = 0;
             string fileVersion = AppItem.AppVer.ToLower().Contains("v") ? AppItem.AppVer.ToLower().Replace("v", "") : AppItem.AppVer.ToLower();
+            client.Dispose();
             client = new WebClient();
 
             client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(client_DownloadProgressChanged);
@@ -132,6 +133,7 @@ namespace MeldeVel.Work
             client.DownloadFileCompleted -= new AsyncCompletedEventHandler(client_DownloadFileCompleted);
 
             client.CancelAsync();
+            client.Dispose();
             if (Parent.DownLoadAppList.Contains(this))
             {
                 Parent.DownLoadAppList.Remove(this);
@@ -161,6 +163,7 @@ namespace MeldeVel.Work
             {
                 client.DownloadProgressChanged -= new DownloadProgressChangedEventHandler(client_DownloadProgressChanged);
                 client.DownloadFileCompleted -= new AsyncCompletedEventHandler(client_DownloadFileCompleted);
+                client.Dispose();
             }
             if (e.Error != null)
             {
@@ -235,7 +238,7 @@ namespace MeldeVel.Work
             {
                 try
                 {
-                    Directory.Delete(thisAppRoot, true);
+                    Directory.Delete(extractPath, true);
                 }
                 catch
                 {
@@ -247,14 +250,19 @@ namespace MeldeVel.Work
             {
                 XiaoXin_Core_Log.WriteLog((String.Format("Extract方法执行失败, 原因如下：{0}", ex.ToString())));
                 AppItem.IsDownLoading = false;
+                AppItem.IsUnZip = false;
                 return;
             }
 
             try
             {
-                if (Directory.Exists(targetPath))
+                // Older versions go only once the new one is unpacked, so a failed update keeps them.
+                foreach (string oldDir in Directory.GetDirectories(thisAppRoot))
                 {
-                    Directory.Delete(targetPath, true);
+                    if (oldDir + "\\" != extractPath)
+                    {
+                        Directory.Delete(oldDir, true);
+                    }
                 }
                 Directory.Move(extractPath, targetPath);
             }

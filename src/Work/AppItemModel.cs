@@ -368,7 +368,7 @@ namespace MeldeVel.Work
         {
             get
             {
-                if (appver != "")
+                if (!string.IsNullOrEmpty(appver))
                 {
                     return appver;
                 }

@@ -23,7 +23,7 @@ namespace MeldeVel.Work
     {
         /// <summary>
         /// Created only in AddViewMethod, after the cookie-manager callback fires, so this stays
-        /// null until then.
+        /// null until then, and again after Unloaded.
         /// </summary>
         private WpfCefBrowser browser;
         private MyCefCompletionCallback cefCompletionCallback = new MyCefCompletionCallback();
@@ -184,14 +184,16 @@ namespace MeldeVel.Work
                 }
                 else if (image.Name == "imgRefresh")
                 {
-                    browser.Refresh();
+                    if (browser != null)
+                        browser.Refresh();
                 }
                 else if (image.Name == "imgClose")
                 {
                     (this.Parent as FrameworkElement).Visibility = Visibility.Collapsed;
                     // Closing hides the host container and blanks the page but keeps the browser,
                     // so a later InitUrl can reuse it.
-                    browser.NavigateTo("about:blank");
+                    if (browser != null)
+                        browser.NavigateTo("about:blank");
                 }
             }
         }
@@ -257,7 +259,8 @@ namespace MeldeVel.Work
             {
                 AddViewDelegate addViewDelegate = new AddViewDelegate(AddViewMethod);
                 // The completion callback arrives off the UI thread, so the browser is built
-                // through the Dispatcher. appUrl is read at this point.
+                // through the Dispatcher. AddViewMethod reads appUrl there, on the UI thread, so an
+                // InitUrl that runs before it is not lost.
                 this.Dispatcher.BeginInvoke(addViewDelegate, new object[] { appUrl });
             }
             catch { }
@@ -281,7 +284,7 @@ namespace MeldeVel.Work
             grdPanel.Children.Add(browser);
             // Row 1 sits below the title and button bar in row 0.
             Grid.SetRow(browser, 1);
-            browser.StartUrl = url;
+            browser.StartUrl = appUrl;
             cefCompletionCallback.ClearEvent();
             
         }
@@ -340,7 +343,8 @@ namespace MeldeVel.Work
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
             // Unloading hides the parent, blanks the page and unregisters the browser, so Main
-            // does not dispose it a second time, then disposes it.
+            // does not dispose it a second time, then disposes it and takes it out of the grid. The
+            // next Loaded builds a new one for appUrl.
             cefCompletionCallback.ClearEvent();
             if (browser != null)
             {
@@ -351,6 +355,8 @@ namespace MeldeVel.Work
                 if (CefListManager.browserList.Contains(browser))
                     CefListManager.browserList.Remove(browser);
                 browser.Dispose();
+                grdPanel.Children.Remove(browser);
+                browser = null;
             }
         }
 

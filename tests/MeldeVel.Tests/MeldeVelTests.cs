@@ -91,6 +91,7 @@ namespace MeldeVel.Tests
             Assert.Equal(new[] { 1, 2, 3 }, apps.Select(a => a.AppType));
             Assert.All(apps, a => Assert.StartsWith("http://127.0.0.1:8080/", a.AppUrl));
             Assert.Equal(new[] { null, "1048576", "524288" }, apps.Select(a => a.AppSize));
+            Assert.All(apps.Where(a => a.AppType != 1), a => Assert.NotNull(a.AppExeName));
         }
 
         [Fact]
