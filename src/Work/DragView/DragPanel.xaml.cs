@@ -4,10 +4,10 @@ using System.Windows.Controls;
 
 namespace MeldeVel.Work.DragView
 {
-    public partial class DrapPanel : UserControl
+    public partial class DragPanel : UserControl
     {
         public MoreAppViewModel vm;
-        public DrapPanel()
+        public DragPanel()
         {
             InitializeComponent();
         }
