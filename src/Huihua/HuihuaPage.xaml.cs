@@ -75,7 +75,7 @@ namespace MeldeVel.Huihua
                     SiYeCaoOrgItemViewModel item = uc.DataContext as SiYeCaoOrgItemViewModel;
                     if (item != null && SiYeCaoUserManager.SiYeCaoMnger.GetUser(item.Jid) == null)
                     {
-                        RemoveRecentlyContactMethid(item);
+                        RemoveRecentlyContactMethod(item);
                     }
                 }
             }));
@@ -84,11 +84,10 @@ namespace MeldeVel.Huihua
         #region 解决删除最近联系人删除后无法发消息的bug
         private void RemoveRecentlyContact(object obj)
         {
-            RemoveRecentlyContactDelegate sto = new RemoveRecentlyContactDelegate(RemoveRecentlyContactMethid);
-            Dispatcher.BeginInvoke(sto, new object[] { obj });
+            Dispatcher.BeginInvoke(new RemoveRecentlyContactDelegate(RemoveRecentlyContactMethod), new object[] { obj });
         }
         private delegate void RemoveRecentlyContactDelegate(object obj);
-        private void RemoveRecentlyContactMethid(object e)
+        private void RemoveRecentlyContactMethod(object e)
         {
             object removeItem = null;
             SiYeCaoOrgItemViewModel chk = e as SiYeCaoOrgItemViewModel;
@@ -157,42 +156,38 @@ namespace MeldeVel.Huihua
                 }
             }
 
+            if (vm.CurrentModel is XiaoXin.Contacts.ViewModel.CheckMsgWindowViewModel)
             {
-                {
-                    if (vm.CurrentModel is XiaoXin.Contacts.ViewModel.CheckMsgWindowViewModel)
-                    {
-                        XiaoXin.Contacts.CheckMsgUserControl csg = new CheckMsgUserControl();
-                        HuiHuaItems.Add(csg);
-                        csg.DataContext = vm.CurrentModel;
-                        contentView.Children.Add(csg);
-                    }
-                    else if (vm.CurrentModel is MsgCenterViewModel)
-                    {
+                XiaoXin.Contacts.CheckMsgUserControl csg = new CheckMsgUserControl();
+                HuiHuaItems.Add(csg);
+                csg.DataContext = vm.CurrentModel;
+                contentView.Children.Add(csg);
+            }
+            else if (vm.CurrentModel is MsgCenterViewModel)
+            {
 
-                    }
-                    else if (vm.CurrentModel is SiYeCaoOrgItemViewModel)
-                    {
-                        if ((vm.CurrentModel as SiYeCaoOrgItemViewModel).Type == "teacher"
-                            || (vm.CurrentModel as SiYeCaoOrgItemViewModel).Type == "parent"
-                            || (vm.CurrentModel as SiYeCaoOrgItemViewModel).Type == "student"
-                            || (vm.CurrentModel as SiYeCaoOrgItemViewModel).Type == "user")
-                        {
-                            SiYeCaoPersonHuihuaView usv = new SiYeCaoPersonHuihuaView();
-                            HuiHuaItems.Add(usv);
-                            usv.Unloaded += UserChartView_Unloaded;
-                            usv.DataContext = vm.CurrentModel;
-                            contentView.Children.Add(usv);
-                        }
-                    }
-                    if (vm.CurrentModel is SiYeCaoOrgItemViewModel && (vm.CurrentModel as SiYeCaoOrgItemViewModel).Type == "forum")
-                    {
-                        SiYeCaoGroupHuihuaView usv = new SiYeCaoGroupHuihuaView();
-                        HuiHuaItems.Add(usv);
-                        usv.Unloaded += UserGroupView_Unloaded;
-                        usv.DataContext = vm.CurrentModel;
-                        contentView.Children.Add(usv);
-                    }
+            }
+            else if (vm.CurrentModel is SiYeCaoOrgItemViewModel)
+            {
+                if ((vm.CurrentModel as SiYeCaoOrgItemViewModel).Type == "teacher"
+                    || (vm.CurrentModel as SiYeCaoOrgItemViewModel).Type == "parent"
+                    || (vm.CurrentModel as SiYeCaoOrgItemViewModel).Type == "student"
+                    || (vm.CurrentModel as SiYeCaoOrgItemViewModel).Type == "user")
+                {
+                    SiYeCaoPersonHuihuaView usv = new SiYeCaoPersonHuihuaView();
+                    HuiHuaItems.Add(usv);
+                    usv.Unloaded += UserChartView_Unloaded;
+                    usv.DataContext = vm.CurrentModel;
+                    contentView.Children.Add(usv);
                 }
+            }
+            if (vm.CurrentModel is SiYeCaoOrgItemViewModel && (vm.CurrentModel as SiYeCaoOrgItemViewModel).Type == "forum")
+            {
+                SiYeCaoGroupHuihuaView usv = new SiYeCaoGroupHuihuaView();
+                HuiHuaItems.Add(usv);
+                usv.Unloaded += UserGroupView_Unloaded;
+                usv.DataContext = vm.CurrentModel;
+                contentView.Children.Add(usv);
             }
             
         }

@@ -230,9 +230,9 @@ namespace MeldeVel.ViewModel
                     XMessageManager.MessageMnger.SendMsg_ChangeNotifyIcon(SettingsFactory.CurrentSettings.SystrayURI);
                     // The socket is dropped only when not already disconnected, and LoginOk is
                     // cleared so the connection timer sees the link as down.
-                    if (((XmppConnection)SiYeCaoXMPPClient.Client.AgsXmpp).XmppConnectionState != agsXMPP.XmppConnectionState.Disconnected)
+                    if (SiYeCaoXMPPClient.Client.AgsXmpp.XmppConnectionState != agsXMPP.XmppConnectionState.Disconnected)
                     {
-                        ((XmppConnection)SiYeCaoXMPPClient.Client.AgsXmpp).SocketDisconnect();
+                        SiYeCaoXMPPClient.Client.AgsXmpp.SocketDisconnect();
                     }
                     ConnectStateTimerModel.timer.LoginOk = false;
                 }
@@ -247,9 +247,9 @@ namespace MeldeVel.ViewModel
         private void AgsXmpp_OnError(object sender, Exception ex)
         {
             XMessageManager.MessageMnger.SendMsg_ChangeNotifyIcon(SettingsFactory.CurrentSettings.SystrayURI);
-            if (((XmppConnection)SiYeCaoXMPPClient.Client.AgsXmpp).XmppConnectionState != agsXMPP.XmppConnectionState.Disconnected)
+            if (SiYeCaoXMPPClient.Client.AgsXmpp.XmppConnectionState != agsXMPP.XmppConnectionState.Disconnected)
             {
-                ((XmppConnection)SiYeCaoXMPPClient.Client.AgsXmpp).SocketDisconnect();
+                SiYeCaoXMPPClient.Client.AgsXmpp.SocketDisconnect();
             }
             ConnectStateTimerModel.timer.LoginOk = false;
             ConnectState.State = "无法连接消息服务或本地网络已断开";
@@ -259,9 +259,9 @@ namespace MeldeVel.ViewModel
         private void AgsXmpp_OnSocketError(object sender, Exception ex)
         {
             XMessageManager.MessageMnger.SendMsg_ChangeNotifyIcon(SettingsFactory.CurrentSettings.SystrayURI);
-            if (((XmppConnection)SiYeCaoXMPPClient.Client.AgsXmpp).XmppConnectionState != agsXMPP.XmppConnectionState.Disconnected)
+            if (SiYeCaoXMPPClient.Client.AgsXmpp.XmppConnectionState != agsXMPP.XmppConnectionState.Disconnected)
             {
-                ((XmppConnection)SiYeCaoXMPPClient.Client.AgsXmpp).SocketDisconnect();
+                SiYeCaoXMPPClient.Client.AgsXmpp.SocketDisconnect();
             }
             ConnectStateTimerModel.timer.LoginOk = false;
 
@@ -314,8 +314,8 @@ namespace MeldeVel.ViewModel
                 SearchItems.Clear();
             }
 
-            ((XmppConnection)SiYeCaoXMPPClient.Client.AgsXmpp).Close();
-            ((XmppConnection)SiYeCaoXMPPClient.Client.AgsXmpp).SocketDisconnect();
+            SiYeCaoXMPPClient.Client.AgsXmpp.Close();
+            SiYeCaoXMPPClient.Client.AgsXmpp.SocketDisconnect();
             XMessageManager.MessageMnger.SendMsg_GetOrgChartFailed("切换用户");
 
             // Window and download cleanup runs on the UI thread after this handler has returned.
@@ -487,8 +487,8 @@ namespace MeldeVel.ViewModel
                 return false;
             }
 
-            SiYeCaoOrgChartList root1 = null;
-            if (!proxy.GetSiYeCaoOrgChartNew(out httpresult, out root1))
+            SiYeCaoOrgChartList orgChartList = null;
+            if (!proxy.GetSiYeCaoOrgChartNew(out httpresult, out orgChartList))
             {
                 // The clear runs synchronously on the UI thread and is skipped when no application
                 // dispatcher exists.
@@ -504,7 +504,7 @@ namespace MeldeVel.ViewModel
             }
 
             // Usable only if at least one of list or teacher is present.
-            if (root1 == null || (root1.list == null && root1.teacher == null))
+            if (orgChartList == null || (orgChartList.list == null && orgChartList.teacher == null))
             {
                 this.MainViewType = MainViewType.LoginView;
                 MeldeVel_log.WriteLog("获取教师信息失败!");
