@@ -42,7 +42,7 @@ namespace MeldeVel.Work
             client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(client_DownloadProgressChanged);
             client.DownloadFileCompleted += new AsyncCompletedEventHandler(client_DownloadFileCompleted);
 
-            if (AppItem.AppType == 3)
+            if (AppItem.AppType == (int)AppItemModel.appType.PACKAGE)
             {
                 filePath = ApplicationDataCacheDir.AppStoreDownDir + "\\" + AppItem.AppId + ".zip";
             }
@@ -248,7 +248,7 @@ namespace MeldeVel.Work
             }
             catch (Exception ex)
             {
-                XiaoXin_Core_Log.WriteLog((String.Format("Extract方法执行失败, 原因如下：{0}", ex.ToString())));
+                XiaoXin_Core_Log.WriteLog(String.Format("Extract方法执行失败, 原因如下：{0}", ex.ToString()));
                 AppItem.IsDownLoading = false;
                 AppItem.IsUnZip = false;
                 return;
@@ -268,7 +268,7 @@ namespace MeldeVel.Work
             }
             catch (Exception ex)
             {
-                XiaoXin_Core_Log.WriteLog((String.Format("client_DownloadFileCompleted方法执行失败, 原因如下：{0}", ex.ToString())));
+                XiaoXin_Core_Log.WriteLog(String.Format("client_DownloadFileCompleted方法执行失败, 原因如下：{0}", ex.ToString()));
             }
 
             AppItem.IsDownLoading = false;

@@ -135,43 +135,18 @@ namespace MeldeVel.Work
             }
         }
 
-        private Action ap;
-        public event Action ItemsDataChanged
-        {
-            add
-            {
-                Action a = ap;
-                Action b;
-                do
-                {
-                    b = a;
-                    Action c = (Action)Delegate.Combine(b, value);
-                    a = System.Threading.Interlocked.CompareExchange<Action>(ref ap, c, b);
-                } while (a != b);
-            }
-            remove
-            {
-                Action a = ap;
-                Action b;
-                do
-                {
-                    b = a;
-                    Action c = (Action)Delegate.Remove(b, value);
-                    a = System.Threading.Interlocked.CompareExchange<Action>(ref ap, c, b);
-                } while (a != b);
-            }
-        }
+        public event Action ItemsDataChanged;
 
         public void ClearHandle()
         {
-            ap = null;
+            ItemsDataChanged = null;
         }
 
         public void CallChanged()
         {
-            if (ap != null)
+            if (ItemsDataChanged != null)
             {
-                ap();
+                ItemsDataChanged();
             }
         }
         #region rectangle
@@ -196,7 +171,7 @@ namespace MeldeVel.Work
         private string appver;
         private string appurl;
 
-        private int iappType = 2;
+        private int iappType = (int)appType.STANDALONE;
         private string apptypeuri = "/XiaoXin.Common;component/CustomResources/Work/apptype_web.png";
 
         private bool isDownLoading;
@@ -324,11 +299,11 @@ namespace MeldeVel.Work
                 {
                     AppTypeUri = "/XiaoXin.Common;component/CustomResources/Work/apptype_web.png";
                 }
-                else if (iappType == 2)//native应用
+                else if (iappType == (int)appType.STANDALONE)//native应用
                 {
                     AppTypeUri = "/XiaoXin.Common;component/CustomResources/Work/apptype_web.png";
                 }
-                else if (iappType == 3)//应用类型
+                else if (iappType == (int)appType.PACKAGE)//应用类型
                 {
                     AppTypeUri = "/XiaoXin.Common;component/CustomResources/Work/apptype_green.png";
                 }

@@ -218,7 +218,6 @@ namespace MeldeVel.Work
                 {
                     try
                     {
-                        UTF8Encoding utf8Encoding = new UTF8Encoding(); 
                         this.webName = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(this.webName));
                     }
                     catch { }
@@ -250,7 +249,7 @@ namespace MeldeVel.Work
         {
             cefCompletionCallback.CreatComplete += new Action(cefCompletionCallback_CreatComplete);
             //设定缓存目录
-            CefCookieManager ccm = CefCookieManager.Create(ApplicationDataCacheDir.WebCacheDir + @"\glue\" + XiaoXin.Core.SiYeCao.SiYeCaoUserManager.SiYeCaoMnger.LoginInfo.fleafUid, false, cefCompletionCallback);
+            CefCookieManager.Create(ApplicationDataCacheDir.WebCacheDir + @"\glue\" + XiaoXin.Core.SiYeCao.SiYeCaoUserManager.SiYeCaoMnger.LoginInfo.fleafUid, false, cefCompletionCallback);
         }
 
         void cefCompletionCallback_CreatComplete()
